@@ -9,12 +9,12 @@ using Microsoft.SharePoint.Workflow;
 namespace de.solrevik.rz.campus.labs.Mailer2010.SPHelper
 {
   /// Helper class to encapsulate string operations on field values
-  public class SPStringHelper
+  public static class SPStringHelper
   {
     /// Get all items from metadata 'person' field
     /// Value of the field (could be null)
     /// List of userstrings
-    public static List<string> GetValuesFrom(object afterProperties)
+    public static List<string> GetValuesFrom(this object afterProperties)
     {
       List<string> entries = new List<string>();
 
@@ -44,7 +44,7 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.SPHelper
       return entries;
     }
     
-    public static List<string> GetSemicolaSeparatedEntries(object afterProperties)
+    public static List<string> GetSemicolaSeparatedEntries(this object afterProperties)
     {
       List<string> entries = new List<string>();
 
