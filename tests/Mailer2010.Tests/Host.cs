@@ -117,6 +117,7 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.Tests
         {
             process.Kill();
             process.WaitForExit();
+            Directory.Delete(folder, true);
         }
     }
 }
