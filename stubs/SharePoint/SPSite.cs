@@ -45,7 +45,6 @@ namespace Microsoft.SharePoint
         }
 
         public Guid ID { get { return data.Id; } }
-        public string Url { get { return data.Url; } }
         public SPUser SystemAccount { get { return data.System; } }
         public bool CatchAccessDeniedException { get; set; }
         public SPWeb RootWeb { get { return new SPWeb(this); } }
