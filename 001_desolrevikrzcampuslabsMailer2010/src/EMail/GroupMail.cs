@@ -82,23 +82,25 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.EMail
             recipients.AddRange(others);
 
             List<string> failed = new List<string>();
-            SmtpClient client = new SmtpClient(smtpServer);
-            foreach (string recipient in recipients)
+            using (SmtpClient client = new SmtpClient(smtpServer))
             {
-                try
+                foreach (string recipient in recipients)
                 {
-                    MailMessage mail = new MailMessage(sender.Email, recipient, Subject, Message);
-                    mail.IsBodyHtml = IsHTML;
-                    mail.Priority = Priority;
-                    client.Send(mail);
-                    MailsSent++;
-                    LogMessages.Add(recipient);
-                }
-                catch (Exception ex)
-                {
-                    MailsWithError++;
-                    failed.Add(recipient);
-                    LogMessages.Add(recipient + ": " + ex.Message);
+                    try
+                    {
+                        MailMessage mail = new MailMessage(sender.Email, recipient, Subject, Message);
+                        mail.IsBodyHtml = IsHTML;
+                        mail.Priority = Priority;
+                        client.Send(mail);
+                        MailsSent++;
+                        LogMessages.Add(recipient);
+                    }
+                    catch (Exception ex)
+                    {
+                        MailsWithError++;
+                        failed.Add(recipient);
+                        LogMessages.Add(recipient + ": " + ex.Message);
+                    }
                 }
             }
 
