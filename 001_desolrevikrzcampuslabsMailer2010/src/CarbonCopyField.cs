@@ -10,7 +10,7 @@ namespace de.solrevik.rz.campus.labs.Mailer2010
     /// </summary>
     public class CarbonCopyField : SPFieldText
     {
-        private static Regex regex = new Regex(@"\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*",RegexOptions.IgnoreCase);
+        private static Regex regex = new Regex(@"^\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$",RegexOptions.IgnoreCase);
         public CarbonCopyField(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
 
         public CarbonCopyField(SPFieldCollection fields, string typeName, string displayName)
@@ -19,7 +19,7 @@ namespace de.solrevik.rz.campus.labs.Mailer2010
         public override string GetValidatedString(Object value)
         {
             // An empty value skips the address check.
-            if (!string.IsNullOrEmpty(value.ToString()))
+            if (value != null && !string.IsNullOrEmpty(value.ToString()))
             {
                 string[] addresses = value.ToString().Split(';');
                 foreach (string addr in addresses)

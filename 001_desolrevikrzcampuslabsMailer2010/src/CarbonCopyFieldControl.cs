@@ -30,7 +30,7 @@ namespace de.solrevik.rz.campus.labs.Mailer2010
             set 
             { 
                 EnsureChildControls(); 
-                CarbonCopyField.Text = (string)ItemFieldValue;
+                CarbonCopyField.Text = (string)value;
             }
         }
 

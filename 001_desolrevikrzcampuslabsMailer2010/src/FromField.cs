@@ -23,7 +23,7 @@ namespace de.solrevik.rz.campus.labs.Mailer2010
         {
             // The pattern is not anchored, so any text with a non-@ run, then @, then at least one
             // character passes: "a@b" passes, "@b" and "x@" fail.
-            if (string.IsNullOrEmpty(value.ToString()) || !regex.IsMatch(value.ToString()))
+            if (value == null || string.IsNullOrEmpty(value.ToString()) || !regex.IsMatch(value.ToString()))
                 throw new SPFieldValidationException("Ihr Account enthält keine gültige E-Mailadresse. " +
                     "Bitte wenden Sie sich an Ihren Administrator.");
             return base.GetValidatedString(value);

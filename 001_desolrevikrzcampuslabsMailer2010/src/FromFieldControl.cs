@@ -26,7 +26,7 @@ namespace de.solrevik.rz.campus.labs.Mailer2010
             set
             {
                 EnsureChildControls();
-                FromBox.Text = (string)ItemFieldValue;
+                FromBox.Text = (string)value;
             }
         }
 

@@ -82,13 +82,15 @@ namespace de.solrevik.rz.campus.labs.Mailer2010
                     // Groups and their members are read with elevated rights, so the list does not
                     // depend on what the current user may see.
                     using (SPSite site = SPSecurityHelper.GetElevatedSite(SPContext.Current.Site))
+                    using (SPWeb web = site.OpenWeb(SPContext.Current.Web.ID))
                     {
-                        foreach (SPGroup group in site.OpenWeb(SPContext.Current.Web.ID).Groups)
+                        foreach (SPGroup group in web.Groups)
                         {
                             int count = group.Users.Count;
                             // The shown count leaves out the current user. A group with 5 users
-                            // that includes the user is listed as (4).
-                            if (group.ContainsCurrentUser)
+                            // that includes the user is listed as (4). The elevated group's current
+                            // user is the system account, so the caller's own web is asked.
+                            if (SPContext.Current.Web.SiteGroups.GetByID(group.ID).ContainsCurrentUser)
                                 count--;
                             // The text closes the cell and opens another, so the count shows in
                             // its own column. The item value is the group name alone, so

@@ -46,8 +46,9 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.SPHelper
             foreach (SPUser User in localSpGroup.Users)
             {
               // Tokens are compared rather than objects, since the group's users come from the
-              // elevated web and are not the same instances as the caller's user.
-              if (User.UserToken.CompareUser(root.CurrentUser.UserToken) == false) // do not add current user
+              // elevated web and are not the same instances as the caller's user. The elevated web's
+              // own current user is the system account, so the caller is taken from webSite.
+              if (User.UserToken.CompareUser(webSite.CurrentUser.UserToken) == false) // do not add current user
                 UserList.Add(User);
             }
           }
@@ -76,9 +77,9 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.SPHelper
             {
               if (groupEntry.Name == groupName)
               {
-                group = groupEntry;
-                // The returned group belongs to a web that is disposed when this method leaves its
-                // using blocks.
+                // The group is returned through the caller's web, since the elevated web is
+                // disposed when this method leaves its using blocks.
+                group = spWebSite.SiteGroups.GetByID(groupEntry.ID);
                 return group;
               }
             }
@@ -87,7 +88,7 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.SPHelper
             {
               if (groupEntry.Name == groupName)
               {
-                group = groupEntry;
+                group = spWebSite.SiteGroups.GetByID(groupEntry.ID);
                 return group;
               }
             }

@@ -333,11 +333,9 @@ namespace Microsoft.SharePoint
 
     public class SPItemEventProperties
     {
-        private SPWeb web;
-
         internal SPItemEventProperties(SPListItem item, SPListItem listItem)
         {
-            web = item.Web;
+            Web = item.Web;
             ListId = item.ParentList.ID;
             ListItem = listItem;
             AfterProperties = new SPItemEventDataCollection();
@@ -349,9 +347,11 @@ namespace Microsoft.SharePoint
         public SPEventReceiverStatus Status { get; set; }
         public string ErrorMessage { get; set; }
         public bool Cancel { get; set; }
+        /// <summary>The web, acting as the user who changed the item; the host disposes it.</summary>
+        public SPWeb Web { get; private set; }
 
-        /// <summary>The web, acting as the user who changed the item.</summary>
-        public SPWeb OpenWeb() { return new SPSite(web.Site.ID, web.CurrentUser.UserToken).OpenWeb(); }
+        /// <summary>A new web, acting as the user who changed the item; the caller disposes it.</summary>
+        public SPWeb OpenWeb() { return new SPSite(Web.Site.ID, Web.CurrentUser.UserToken).OpenWeb(); }
     }
 
     public class SPItemEventReceiver

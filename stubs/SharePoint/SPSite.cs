@@ -71,6 +71,8 @@ namespace Microsoft.SharePoint
         public Guid ID { get { return data.WebId; } }
         public string Title { get { return data.Title; } }
         public string Url { get { return data.Url; } }
+        /// <summary>"/" for the root site collection, else its path without the final "/".</summary>
+        public string ServerRelativeUrl { get { return "/" + new Uri(data.Url).AbsolutePath.Trim('/'); } }
         public uint Language { get { return data.Language; } }
         public SPUser CurrentUser { get { return Site.user; } }
         public SPUserCollection SiteUsers { get { return data.Users; } }
@@ -236,6 +238,8 @@ namespace Microsoft.SharePoint
     {
         public SPRoleAssignment(SPPrincipal principal)
         {
+            if (principal == null)
+                throw new ArgumentNullException("principal");
             Member = principal;
             RoleDefinitionBindings = new SPRoleDefinitionBindingCollection();
         }

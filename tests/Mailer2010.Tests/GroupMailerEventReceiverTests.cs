@@ -21,6 +21,7 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.Tests
             SPListItem item = Host.Send(site, "E-Mail HTML", ";#Team;#Board;#NoGroup;#", "extern@example.org", "<p>Hi</p>");
 
             string[] mails = smtp.TakeMails();
+            // alice sends and is in Board: she gets no copy.
             string[] to = { "bob@example.org", "carol@example.org", "dave@example.org", "extern@example.org" };
             Assert.Equal(to, mails.Select(m => m.Split('\n').First(l => l.StartsWith("To: ")).Substring(4).Trim()).OrderBy(a => a));
             Assert.All(mails, m =>

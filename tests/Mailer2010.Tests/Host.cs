@@ -17,21 +17,21 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.Tests
 {
     /// <summary>
     /// The host's part: a site collection with the feature activated, and the SMTP server.
-    /// Groups: "Team" = bob, carol; "Board" = carol, dave; "Owners" = owner. alice sends.
+    /// Groups: "Team" = bob, carol; "Board" = carol, dave, alice; "Owners" = owner. alice sends.
     /// </summary>
     internal static class Host
     {
-        internal static SPSite CreateSite(string smtpServer)
+        internal static SPSite CreateSite(string smtpServer, string url = "http://localhost/")
         {
             SPWebApplication webApplication = SPWebService.ContentService.WebApplications[0];
             webApplication.UpdateMailSettings(smtpServer, "noreply@example.org", "noreply@example.org", 65001);
-            SPSite site = webApplication.Sites.Add("http://localhost/", "Campus", null, 1031, "STS#0", "owner", "Owner", "owner@example.org");
+            SPSite site = webApplication.Sites.Add(url, "Campus", null, 1031, "STS#0", "owner", "Owner", "owner@example.org");
             SPWeb web = site.RootWeb;
             foreach (string name in new[] { "alice", "bob", "carol", "dave" })
                 web.SiteUsers.Add(name, name + "@example.org", name, null);
             web.SiteUsers.Add("nomail", null, "nomail", null);
             AddGroup(web, "Team", "bob", "carol");
-            AddGroup(web, "Board", "carol", "dave");
+            AddGroup(web, "Board", "carol", "dave", "alice");
             web.AssociatedOwnerGroup = AddGroup(web, "Owners", "owner");
             web.Features.Add(new Guid("89c884ec-27f5-4cd9-9a02-d2ec0629d7b6"));
             return site;

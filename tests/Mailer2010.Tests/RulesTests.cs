@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Net;
 using System.Web;
+using System.Web.UI.HtmlControls;
+using de.solrevik.rz.campus.labs.Mailer2010.Layouts.Mailer2010;
 using de.solrevik.rz.campus.labs.Mailer2010.SPHelper;
 using Microsoft.SharePoint;
 using Xunit;
@@ -32,8 +34,10 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.Tests
 
             Assert.Equal("a@b", from.GetValidatedString("a@b"));
             Assert.Throws<SPFieldValidationException>(() => from.GetValidatedString("@b"));
+            Assert.Throws<SPFieldValidationException>(() => from.GetValidatedString(null));
             Assert.Equal("a@b.de; c@d.org", cc.GetValidatedString("a@b.de; c@d.org"));
             Assert.Equal("", cc.GetValidatedString(""));
+            Assert.Equal("", cc.GetValidatedString(null));
             Assert.Throws<SPFieldValidationException>(() => cc.GetValidatedString("a@b.de; nope"));
 
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(TextWriter.Null));
@@ -48,6 +52,29 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.Tests
             {
                 HttpContext.Current = null;
             }
+        }
+
+        [Fact]
+        public void CancelOnTheSettingsPageGoesBackToTheListsOwnSite()
+        {
+            SPList list = Host.MailList(Host.CreateSite(null, "http://localhost/sites/team/"), "alice");
+            Settings settings = new Settings(list.ID.ToString());
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/sites/team/", ""), new HttpResponse(TextWriter.Null));
+            try
+            {
+                HttpContext.Current.Items["HttpHandlerSPWeb"] = list.ParentWeb;
+                Assert.Equal("/sites/team/_layouts/listedit.aspx?List={" + list.ID + "}", settings.PageToRedirectOnCancel);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        /// <summary>The settings page after OnPreRender has kept the list's ID.</summary>
+        private class Settings : MailerSettings
+        {
+            public Settings(string listId) { listid = new HtmlInputHidden { Value = listId }; }
         }
     }
 }

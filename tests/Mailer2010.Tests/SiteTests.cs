@@ -86,7 +86,7 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.Tests
         {
             string page = site.Request("/", null).Item2;
             Assert.Contains("value=\"alice@example.org\" name=\"MailFrom$ctl00$FromBox\"", page);
-            Assert.Contains(">Students</td><td>(3)</label>", page);
+            Assert.Contains(">Students</td><td>(2)</label>", page);
             Assert.Contains("z.B. max.mustermann@example.org", page);
 
             Dictionary<string, string> form = Site.Form(page, "Save", "Save");

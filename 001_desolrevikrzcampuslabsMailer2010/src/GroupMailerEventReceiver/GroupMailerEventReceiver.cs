@@ -86,7 +86,7 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.GroupMailerEventReceiver
 
 
             // create a new group mail
-            GroupMail gm = new GroupMail(properties.OpenWeb().CurrentUser);
+            GroupMail gm = new GroupMail(properties.Web.CurrentUser);
             
             // Every failure from here on is written to the log field, and the entry is still
             // added.
@@ -101,7 +101,7 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.GroupMailerEventReceiver
                 {
                     // Names that do not resolve to a group are skipped. Groups must be added
                     // before GenerateFooter, which lists GetAddedGroups.
-                    SPGroup group = SPUserHelper.FindGroup(properties.OpenWeb(), groupName);
+                    SPGroup group = SPUserHelper.FindGroup(properties.Web, groupName);
                     if (group != null) 
                     { 
                         // add the single group
@@ -159,13 +159,13 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.GroupMailerEventReceiver
                 
 
                 // send the mail
-                properties.AfterProperties[logField] = gm.SendGroupMail(properties.OpenWeb());
+                properties.AfterProperties[logField] = gm.SendGroupMail(properties.Web);
             }
             catch (Exception ex)
             {
                 // The log is the exception message followed by the messages GroupMail had gathered
                 // so far.
-                StringBuilder strB = new StringBuilder(ex.Message);
+                StringBuilder strB = new StringBuilder().AppendLine(ex.Message);
                 foreach (string logMessage in gm.LogMessages)
                 {
                     strB.AppendLine(logMessage);
@@ -220,22 +220,27 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.GroupMailerEventReceiver
                 //Get the groups to added 
                 foreach (string groupName in SPListHelper.GetValues(currentItem[toField]))
                 {
-                    // Groups are resolved again from the saved value, and the result is added to
-                    // the list without a null check.
-                    SPGroup group = SPUserHelper.FindGroup(properties.OpenWeb(), groupName);
-                    groups.Add(group);
+                    // Groups are resolved again from the saved value; names that no longer resolve
+                    // are skipped, as when the mail was sent.
+                    SPGroup group = SPUserHelper.FindGroup(properties.Web, groupName);
+                    if (group != null)
+                        groups.Add(group);
                 }
 
                 //Add to-permissions
-                SPListHelper.SetListItemPermissions(currentItem, groups, properties.OpenWeb().CurrentUser);
+                SPListHelper.SetListItemPermissions(currentItem, groups, properties.Web.CurrentUser);
                 //turn off currently
                 this.EventFiringEnabled = false;
-
-                //update item
-                currentItem.Update();
-                
-                //turn event receiving on again
-                this.EventFiringEnabled = true;
+                try
+                {
+                    //update item
+                    currentItem.Update();
+                }
+                finally
+                {
+                    //turn event receiving on again
+                    this.EventFiringEnabled = true;
+                }
             }
         }
 
@@ -285,8 +290,9 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.GroupMailerEventReceiver
                     }
                     
                     // With groups present, this drops the comma of the last ", ": "\"A\", \"B\", "
-                    // becomes "\"A\", \"B\" " before Part6.
-                    strB.Remove(strB.Length - 2, 1);
+                    // becomes "\"A\", \"B\" " before Part6. Without groups there is no comma to drop.
+                    if (gm.GetAddedGroups().Count > 0)
+                        strB.Remove(strB.Length - 2, 1);
                     strB.Append(SPUtility.GetLocalizedString("$Resources:Mailer,Footer_Part6", "Mailer", lang));
                     strB.AppendLine(".");
                     strB.AppendLine("</p>");
@@ -322,7 +328,8 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.GroupMailerEventReceiver
                     }
                     
                     // This is the same trailing-comma removal as in the HTML branch.
-                    strB.Remove(strB.Length - 2, 1);
+                    if (gm.GetAddedGroups().Count > 0)
+                        strB.Remove(strB.Length - 2, 1);
                     strB.Append(SPUtility.GetLocalizedString("$Resources:Mailer,Footer_Part6", "Mailer", lang));
                     strB.AppendLine(".");
                 }

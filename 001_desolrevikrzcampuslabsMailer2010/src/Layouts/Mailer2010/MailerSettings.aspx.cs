@@ -35,8 +35,8 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.Layouts.Mailer2010
             get
             {
                 // listid holds a Guid in "D" format without braces, so the braces are added here,
-                // e.g. List={89c884ec-...}.
-                return "/_layouts/listedit.aspx?List={" + this.listid.Value + "}";
+                // e.g. List={89c884ec-...}. The page lies below the list's own web.
+                return SPContext.Current.Web.ServerRelativeUrl.TrimEnd('/') + "/_layouts/listedit.aspx?List={" + this.listid.Value + "}";
             }
         }
 
