@@ -4,7 +4,7 @@
 # "start.sh stop" stops what it started. Settings: SITE_DIR, PORT, FASTCGI_PORT.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
-src="$here/../../001_desolrevikrzcampuslabsMailer2010/src"
+src="$here/../../src/de.solrevik.rz.campus.labs.Mailer2010"
 site=${SITE_DIR:-/tmp/mailer2010-site}
 port=${PORT:-8080}
 fastcgi=${FASTCGI_PORT:-9010}
