@@ -1,6 +1,5 @@
 namespace de.solrevik.rz.campus.labs.Mailer2010
 {
-    using System.Collections.Generic;
     using System.Configuration;
     using System.Web.UI.WebControls;
     using Microsoft.SharePoint;
@@ -38,15 +37,15 @@ namespace de.solrevik.rz.campus.labs.Mailer2010
             get
             {
                 this.EnsureChildControls();
-                SPFieldMultiColumnValue value2 = new SPFieldMultiColumnValue();
+                SPFieldMultiColumnValue groupNames = new SPFieldMultiColumnValue();
                 for (int i = 0; i < this.GroupSelector.Items.Count; i++)
                 {
                     if (this.GroupSelector.Items[i].Selected)
                     {
-                        value2.Add(this.GroupSelector.Items[i].Value);
+                        groupNames.Add(this.GroupSelector.Items[i].Value);
                     }
                 }
-                return value2;
+                return groupNames;
             }
             set
             {
@@ -54,12 +53,12 @@ namespace de.solrevik.rz.campus.labs.Mailer2010
                 this.GroupSelector.ClearSelection();
                 // The value must be an SPFieldMultiColumnValue, or the cast throws. Stored names
                 // with no matching group are skipped.
-                SPFieldMultiColumnValue value2 = (SPFieldMultiColumnValue)value;
-                for (int i = 0; i < value2.Count; i++)
+                SPFieldMultiColumnValue groupNames = (SPFieldMultiColumnValue)value;
+                for (int i = 0; i < groupNames.Count; i++)
                 {
-                    if (this.GroupSelector.Items.FindByValue(value2[i]) != null)
+                    if (this.GroupSelector.Items.FindByValue(groupNames[i]) != null)
                     {
-                        this.GroupSelector.Items.FindByValue(value2[i]).Selected = true;
+                        this.GroupSelector.Items.FindByValue(groupNames[i]).Selected = true;
                     }
                 }
             }
@@ -78,7 +77,6 @@ namespace de.solrevik.rz.campus.labs.Mailer2010
                 // state, which keeps the user's checked boxes.
                 if (!this.Page.IsPostBack)
                 {
-                    List<int> list = new List<int>();
                     // Groups and their members are read with elevated rights, so the list does not
                     // depend on what the current user may see.
                     using (SPSite site = SPSecurityHelper.GetElevatedSite(SPContext.Current.Site))
@@ -99,7 +97,6 @@ namespace de.solrevik.rz.campus.labs.Mailer2010
                                                                                    ")", group.Name);
                             item.Attributes["class"] = "ms-RadioText";
                             this.GroupSelector.Items.Add(item);
-                            list.Add(group.ID);
                         }
                     }
                 }

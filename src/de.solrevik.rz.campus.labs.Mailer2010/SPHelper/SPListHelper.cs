@@ -18,7 +18,6 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.SPHelper
       {
         using (SPWeb web = site.OpenWeb(item.Web.ID))
         {
-          SPListItemCollection items = web.Lists[item.ParentList.ID].Items;
           // The item is fetched again from the elevated web so that its changes are made under
           // system rights.
           SPListItem currentItem = web.Lists[item.ParentList.ID].Items[item.UniqueId];
