@@ -19,19 +19,19 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.GroupMailerEventReceiver
     public class GroupMailerEventReceiver : SPItemEventReceiver
     {
         //ID's of the fields in SPN_EMailGroup
-        private static Guid logField = new Guid("{9da97a8a-1da5-4a77-98d3-4bc10456e700}");
+        private static Guid logFieldId = new Guid("{9da97a8a-1da5-4a77-98d3-4bc10456e700}");
         /// <summary>
         /// These are field IDs. The handlers look up each list's internal names from them, because
         /// AfterProperties is keyed by internal name.
         /// </summary>
-        private static Guid toField = new Guid("{1666d8ea-d8b8-4db9-a32f-8f72b6ebf58b}");
-        private static Guid othersField = new Guid("{15f259a2-3ee8-439f-8bee-f4280b5b2ee7}");
-        private static Guid subjectField = new Guid("{fa564e0f-0c70-4ab9-b863-0177e6ddd247}");
-        private static Guid messageHTMLField = new Guid("{7662cd2c-f069-4dba-9e35-082cf976e170}");
-        private static Guid messageTextField = new Guid("{fc2e188e-ba91-48c9-9dd3-16431afddd50}");
-        private static Guid priorityField = new Guid("{A33B83F4-E29B-4b15-9253-111266B7745B}");
-        private static Guid sentField = new Guid("{6ca7bd7f-b490-402e-af1b-2813cf087b1e}");
-        private static Guid errorField = new Guid("{c4e0f350-52cc-4ede-904c-dd71a3d11f7d}");
+        private static Guid toFieldId = new Guid("{1666d8ea-d8b8-4db9-a32f-8f72b6ebf58b}");
+        private static Guid othersFieldId = new Guid("{15f259a2-3ee8-439f-8bee-f4280b5b2ee7}");
+        private static Guid subjectFieldId = new Guid("{fa564e0f-0c70-4ab9-b863-0177e6ddd247}");
+        private static Guid messageHTMLFieldId = new Guid("{7662cd2c-f069-4dba-9e35-082cf976e170}");
+        private static Guid messageTextFieldId = new Guid("{fc2e188e-ba91-48c9-9dd3-16431afddd50}");
+        private static Guid priorityFieldId = new Guid("{A33B83F4-E29B-4b15-9253-111266B7745B}");
+        private static Guid sentFieldId = new Guid("{6ca7bd7f-b490-402e-af1b-2813cf087b1e}");
+        private static Guid errorFieldId = new Guid("{c4e0f350-52cc-4ede-904c-dd71a3d11f7d}");
         
         private static SPContentTypeId htmlContentType = new SPContentTypeId("0x01004FCF65D9EE9F4A77B44323133433DC1A");
 
@@ -40,8 +40,6 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.GroupMailerEventReceiver
         /// </summary>
         public override void ItemAdding(SPItemEventProperties properties)
         {
-            // These locals shadow the static field IDs of the same names, so the IDs are reached
-            // through the class name below.
             string toField = string.Empty;
             string othersField = string.Empty;
             string subjectField = string.Empty;
@@ -63,9 +61,9 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.GroupMailerEventReceiver
                 webTitle = web.Title;
                 webUrl = web.Url;
                 //Read the guids of the fields in SPN_EMailGroup list
-                toField = web.Lists[properties.ListId].Fields[GroupMailerEventReceiver.toField].InternalName;
-                othersField = web.Lists[properties.ListId].Fields[GroupMailerEventReceiver.othersField].InternalName;
-                subjectField = web.Lists[properties.ListId].Fields[GroupMailerEventReceiver.subjectField].InternalName;
+                toField = web.Lists[properties.ListId].Fields[toFieldId].InternalName;
+                othersField = web.Lists[properties.ListId].Fields[othersFieldId].InternalName;
+                subjectField = web.Lists[properties.ListId].Fields[subjectFieldId].InternalName;
                 foreach (SPContentType ct in web.Lists[properties.ListId].ContentTypes)
                 {
                     // The last list content type derived from the HTML mail type wins. If there is
@@ -76,12 +74,12 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.GroupMailerEventReceiver
                         contentType = ct;
                     }
                 }
-                htmlContentField = web.Lists[properties.ListId].Fields[messageHTMLField].InternalName;
-                messageContentField = web.Lists[properties.ListId].Fields[messageTextField].InternalName;
-                priorityField = web.Lists[properties.ListId].Fields[GroupMailerEventReceiver.priorityField].InternalName;
-                logField = web.Lists[properties.ListId].Fields[GroupMailerEventReceiver.logField].InternalName;
-                sentField = web.Lists[properties.ListId].Fields[GroupMailerEventReceiver.sentField].InternalName;
-                errorField = web.Lists[properties.ListId].Fields[GroupMailerEventReceiver.errorField].InternalName;
+                htmlContentField = web.Lists[properties.ListId].Fields[messageHTMLFieldId].InternalName;
+                messageContentField = web.Lists[properties.ListId].Fields[messageTextFieldId].InternalName;
+                priorityField = web.Lists[properties.ListId].Fields[priorityFieldId].InternalName;
+                logField = web.Lists[properties.ListId].Fields[logFieldId].InternalName;
+                sentField = web.Lists[properties.ListId].Fields[sentFieldId].InternalName;
+                errorField = web.Lists[properties.ListId].Fields[errorFieldId].InternalName;
             }
 
 
@@ -211,14 +209,13 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.GroupMailerEventReceiver
 
             //update new item with group 
             SPListItem currentItem = properties.ListItem;
-            // Here toField is the static field ID, so the item is indexed by field ID rather than
-            // by internal name.
+            // The item is indexed by field ID rather than by internal name.
             if (currentItem != null)
             {
                 List<SPGroup> groups = new List<SPGroup>();
 
                 //Get the groups to added 
-                foreach (string groupName in SPListHelper.GetValues(currentItem[toField]))
+                foreach (string groupName in SPListHelper.GetValues(currentItem[toFieldId]))
                 {
                     // Groups are resolved again from the saved value; names that no longer resolve
                     // are skipped, as when the mail was sent.
