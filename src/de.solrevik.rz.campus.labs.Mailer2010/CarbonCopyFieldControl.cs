@@ -36,7 +36,7 @@ namespace de.solrevik.rz.campus.labs.Mailer2010
 
         protected override void CreateChildControls()
         {
-            if (Field == null || ControlMode == Microsoft.SharePoint.WebControls.SPControlMode.Display)
+            if (Field == null || ControlMode == SPControlMode.Display)
                 return;
 
             base.CreateChildControls();

@@ -34,7 +34,7 @@ namespace de.solrevik.rz.campus.labs.Mailer2010
         {
             // In Display mode, or without a bound field, no template is instantiated and FromBox
             // stays null.
-            if (Field == null || ControlMode == Microsoft.SharePoint.WebControls.SPControlMode.Display)
+            if (Field == null || ControlMode == SPControlMode.Display)
                 return;
 
             base.CreateChildControls();

@@ -93,8 +93,7 @@ namespace de.solrevik.rz.campus.labs.Mailer2010
                             // The text closes the cell and opens another, so the count shows in
                             // its own column. The item value is the group name alone, so
                             // selections are stored and matched by name.
-                            System.Web.UI.WebControls.ListItem item = new ListItem(group.Name + "</td><td>(" + count +
-                                                                                   ")", group.Name);
+                            ListItem item = new ListItem(group.Name + "</td><td>(" + count + ")", group.Name);
                             item.Attributes["class"] = "ms-RadioText";
                             this.GroupSelector.Items.Add(item);
                         }

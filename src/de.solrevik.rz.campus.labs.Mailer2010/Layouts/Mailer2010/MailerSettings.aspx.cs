@@ -48,7 +48,7 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.Layouts.Mailer2010
         /// Page PreRender Event handler
         /// </summary>
         /// <param name="e">The EventArgs object containing the method parameters</param>
-        protected override void OnPreRender(System.EventArgs e)
+        protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
             // A missing or malformed "List" parameter makes the Guid constructor throw, so the
