@@ -14,10 +14,10 @@ namespace de.solrevik.rz.campus.labs.Mailer2010
     {
         private static Regex regex = new Regex(@"(?<user>[^@]+)@(?<host>.+)", RegexOptions.IgnoreCase);
 
-        public FromField(SPFieldCollection fields, string fName) : base(fields, fName) { }
+        public FromField(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
 
-        public FromField(SPFieldCollection fields, string fName, string dName)
-            : base(fields, fName, dName) { }
+        public FromField(SPFieldCollection fields, string typeName, string displayName)
+            : base(fields, typeName, displayName) { }
 
         public override string GetValidatedString(Object value)
         {

@@ -10,8 +10,8 @@ namespace de.solrevik.rz.campus.labs.Mailer2010
     {
         public GroupField(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
 
-        public GroupField(SPFieldCollection fields, string fieldName, string displayName)
-            : base(fields, fieldName, displayName) { }
+        public GroupField(SPFieldCollection fields, string typeName, string displayName)
+            : base(fields, typeName, displayName) { }
         
         public override BaseFieldControl FieldRenderingControl
         {
