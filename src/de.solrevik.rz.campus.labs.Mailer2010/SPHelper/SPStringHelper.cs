@@ -8,12 +8,12 @@ using Microsoft.SharePoint.Workflow;
 
 namespace de.solrevik.rz.campus.labs.Mailer2010.SPHelper
 {
-  /// Helper class to encapsulate string operations on field values
+  /// <summary>Helper class to encapsulate string operations on field values</summary>
   public static class SPStringHelper
   {
-    /// Get all items from metadata 'person' field
-    /// Value of the field (could be null)
-    /// List of userstrings
+    /// <summary>Get all items from metadata 'person' field</summary>
+    /// <param name="afterProperties">Value of the field (could be null)</param>
+    /// <returns>List of userstrings</returns>
     public static List<string> GetValuesFrom(this object afterProperties)
     {
       List<string> entries = new List<string>();

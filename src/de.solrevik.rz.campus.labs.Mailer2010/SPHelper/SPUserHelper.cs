@@ -7,12 +7,12 @@ using Microsoft.SharePoint.Workflow;
 
 namespace de.solrevik.rz.campus.labs.Mailer2010.SPHelper
 {
-  /// Helper calss to encapsulate all SPUser/Group operations
+  /// <summary>Helper class to encapsulate all SPUser/Group operations</summary>
   public class SPUserHelper
   {
-    /// Get all users of a SPGroup
-    /// SPGroup
-    /// List of users
+    /// <summary>Get all users of a SPGroup</summary>
+    /// <param name="spGroup">SPGroup</param>
+    /// <returns>List of users</returns>
     public static List<SPUser> GetUsersBy(SPGroup spGroup)
     {
       List<SPUser> UserList = new List<SPUser>();
@@ -26,9 +26,9 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.SPHelper
       return UserList;
     }
 
-    /// Get all users of a SPGroup except the current user
-    /// SPGroup
-    /// List of users
+    /// <summary>Get all users of a SPGroup except the current user</summary>
+    /// <param name="spGroup">SPGroup</param>
+    /// <returns>List of users</returns>
     public static List<SPUser> GetUsersBy(SPGroup spGroup, SPWeb webSite)
     {
       List<SPUser> UserList = new List<SPUser>();
