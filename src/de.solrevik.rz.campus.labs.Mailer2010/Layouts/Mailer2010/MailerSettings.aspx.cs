@@ -16,7 +16,7 @@ namespace de.solrevik.rz.campus.labs.Mailer2010.Layouts.Mailer2010
     /// </summary>
     public class MailerSettings : LayoutsPageBase
     {
-        internal static Guid fGuid = new Guid("89c884ec-27f5-4cd9-9a02-d2ec0629d7b6");
+        internal static Guid featureId = new Guid("89c884ec-27f5-4cd9-9a02-d2ec0629d7b6");
 
         protected EncodedLiteral EncodedLiteral1;
         protected InputFormRadioButton InputFormRadioButton1;
